@@ -1,0 +1,20 @@
+using System;
+
+namespace brideVo.Common
+{
+    /// <summary>
+    /// Writes one timestamped line a log entry on the console; errors go to standard error.
+    /// </summary>
+    public static class LogWriter
+    {
+        public static void WriteErrorLog(string fileName, string className, string methodName, string message)
+        {
+            Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss} ERROR {1} {2}.{3}: {4}", DateTime.Now, fileName, className, methodName, message);
+        }
+
+        public static void WriteInfoLog(string source, string message)
+        {
+            Console.WriteLine("{0:yyyy-MM-dd HH:mm:ss} INFO {1}: {2}", DateTime.Now, source, message);
+        }
+    }
+}
