@@ -25,6 +25,7 @@ namespace brideVo.Channels
         protected brideVoQueue outputQueue;
         private string channelName = string.Empty;
         private brideVoOutBoundMessageQEnqueueEventHandler OutBoundChannelMsgQHandler;
+        private int pendingEvents = 0;
         #endregion
 
         #region IChannel Members
@@ -86,9 +87,10 @@ namespace brideVo.Channels
 
         private void ProcessOutBoundMessages(brideVoOutBoundMessageEventArgs e)
         {
-            // The handler is detached during the drain so new enqueues do not re-enter. The loop
-            // runs until the queue is empty and then reattaches the handler.
-            inputQueue.enqueueEvent -= OutBoundChannelMsgQHandler;
+            // The handler stays attached until StopChannel. Only the first of overlapping calls
+            // drains, so new enqueues do not re-enter; the loop runs until the queue is empty and
+            // no call came in meanwhile, so a message enqueued as it ends is still forwarded.
+            if (System.Threading.Interlocked.Increment(ref pendingEvents) > 1) return;
             Boolean lRead = true;
             brideVoOutBoundMessage inputMessage;
             do
@@ -120,9 +122,7 @@ namespace brideVo.Channels
 
                 }
             }
-            while (lRead == true);
-
-            inputQueue.enqueueEvent += OutBoundChannelMsgQHandler;
+            while (lRead == true || System.Threading.Interlocked.Decrement(ref pendingEvents) > 0);
         }
         /// <summary>
         /// Loads the channel's default template as UTF-8 text. A null result, empty text or an

@@ -27,6 +27,7 @@ namespace brideVo.Gateways
         private int channelId = 0;
         private System.Threading.Tasks.Task msgReaderTask = null;
         private System.Threading.CancellationTokenSource cancelTokenSrc = null;
+        private int pendingEvents = 0;
 
         private string PMSServicePath;
 
@@ -92,11 +93,11 @@ namespace brideVo.Gateways
 
         private void ProcessOutBoundMessages(brideVoOutBoundMessageEventArgs e)
         {
-            // The handler is detached while draining so enqueues during the loop do not re-enter
-            // it. The loop still takes those messages because it runs until the queue is empty.
-            inputQueue.enqueueEvent -= OutBoundChannelMsgQHandler;
-            ProcessMessages();
-            inputQueue.enqueueEvent += OutBoundChannelMsgQHandler;
+            // The handler stays attached until StopGateway. Only the first of overlapping calls
+            // drains, so enqueues during the loop do not re-enter it; the drain runs once more for
+            // each of those calls, so a message enqueued as the loop ends is still sent.
+            if (System.Threading.Interlocked.Increment(ref pendingEvents) > 1) return;
+            do { ProcessMessages(); } while (System.Threading.Interlocked.Decrement(ref pendingEvents) > 0);
         }
 
         private void ProcessMessages()
