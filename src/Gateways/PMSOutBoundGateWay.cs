@@ -170,7 +170,7 @@ namespace brideVo.Gateways
                         stream.Close();
                     }
                     wrGETURL = myWebRequest.GetResponse();
-                    (wrGETURL as HttpWebResponse).Close();
+                    wrGETURL.Close();
                     myWebRequest = null;
 
                     // A database log is written only after a response is received. Any failure
