@@ -49,13 +49,13 @@ namespace brideVo.Gateways
             get { return gatewayName; }
         }
 
-        private brideVoOutBoundMessageQEnqueueEventHandler OutBoundChannelMsgQHandler;
+        private brideVoOutBoundMessageQEnqueueEventHandler OutBoundGatewayMsgQHandler;
         public void Initialize(brideVo.BaseClassesNStructs.ChannelInfo channelInfo)
         {
-            OutBoundChannelMsgQHandler = new brideVoOutBoundMessageQEnqueueEventHandler(ProcessOutBoundMessages);
+            OutBoundGatewayMsgQHandler = new brideVoOutBoundMessageQEnqueueEventHandler(ProcessOutBoundMessages);
             // Parameters arrive as one '^'-separated string of key>value pairs, read by position:
             // service path, method type, function name. Only the first mapped gateway is read.
-            string[] gatewayListing = channelInfo.MappedGateways[0].GatewayParameters.Split(new char[] { '^' });
+            string[] gatewayParameters = channelInfo.MappedGateways[0].GatewayParameters.Split(new char[] { '^' });
 
             channelId = channelInfo.ChannelId;
             // Name is the channel name plus the gateway name, for example "Trades_PMS". It becomes
@@ -63,11 +63,11 @@ namespace brideVo.Gateways
             gatewayName = channelInfo.ChannelName + "_" + channelInfo.MappedGateways[0].GatewayName;
 
             //fetch the parameters
-            PMSServicePath = gatewayListing[0].Split(new char[] { '>' })[1];
+            PMSServicePath = gatewayParameters[0].Split(new char[] { '>' })[1];
             // Each part must contain a '>' or index [1] throws and Initialize fails. For example,
             // "Method>POST" yields "POST".
-            PMSServiceMethodType = gatewayListing[1].Split(new char[] { '>' })[1];
-            PMSFunctionName = gatewayListing[2].Split(new char[] { '>' })[1];
+            PMSServiceMethodType = gatewayParameters[1].Split(new char[] { '>' })[1];
+            PMSFunctionName = gatewayParameters[2].Split(new char[] { '>' })[1];
 
 
             //Data Flows to Outbound gateway Queues
@@ -85,7 +85,7 @@ namespace brideVo.Gateways
                 workerRunning = true;
                 // workerRunning keeps the handler attached only once. A second subscription would
                 // run the drain twice for each enqueue.
-                inputQueue.enqueueEvent += OutBoundChannelMsgQHandler;
+                inputQueue.enqueueEvent += OutBoundGatewayMsgQHandler;
             }
 
         }
@@ -136,15 +136,15 @@ namespace brideVo.Gateways
                 // Trailing slashes are trimmed so the path and the function name are joined by a
                 // single separator.
                 string url = PMSServicePath.TrimEnd(new char[] { '/' }) + "\\" + PMSFunctionName;
-                WebResponse wrGETURL;                
+                WebResponse webResponse;                
                 HttpWebRequest myWebRequest = (HttpWebRequest)WebRequest.Create(url);
                 myWebRequest.Method = PMSServiceMethodType;
                 // The method is compared exactly to "GET". Any other value, such as "POST", takes
                 // the JSON body branch.
                 if (myWebRequest.Method == "GET")
                 {
-                    wrGETURL = myWebRequest.GetResponse(); //no header, no content required in GET
-                    wrGETURL.Close();
+                    webResponse = myWebRequest.GetResponse(); //no header, no content required in GET
+                    webResponse.Close();
                 }
                 else
                 {
@@ -169,8 +169,8 @@ namespace brideVo.Gateways
                         stream.Write(buffer, 0, buffer.Length);
                         stream.Close();
                     }
-                    wrGETURL = myWebRequest.GetResponse();
-                    wrGETURL.Close();
+                    webResponse = myWebRequest.GetResponse();
+                    webResponse.Close();
                     myWebRequest = null;
 
                     // A database log is written only after a response is received. Any failure
@@ -240,7 +240,7 @@ namespace brideVo.Gateways
             {
                 workerRunning = false;
                 // Detaching stops further deliveries. Messages already queued stay in inputQueue.
-                inputQueue.enqueueEvent -= OutBoundChannelMsgQHandler;
+                inputQueue.enqueueEvent -= OutBoundGatewayMsgQHandler;
             }
         }
 
