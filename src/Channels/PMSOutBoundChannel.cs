@@ -101,13 +101,13 @@ namespace brideVo.Channels
                     if (lRead)
                     {
                         LoadChannelFormatter(inputMessage.MessageCatCode, inputMessage.GroupId);
-                        brideVoOutBoundMessage fomattedMessage = FormatMessage(inputMessage);
+                        brideVoOutBoundMessage formattedMessage = FormatMessage(inputMessage);
                         // The break hands each message only to the first gateway enumerated.
                         // Hashtable order is not defined, so with several gateways the choice is
                         // unspecified.
                         foreach (brideVo.Gateways.PMSOutBoundGateWay oGateway in gatewayList.Values)
                         {
-                            oGateway.GatewayQueue.Enqueue(fomattedMessage);
+                            oGateway.GatewayQueue.Enqueue(formattedMessage);
                             break;
                         }
                     }
