@@ -3,7 +3,7 @@ using System;
 namespace brideVo.Common
 {
     /// <summary>
-    /// Writes one timestamped line a log entry on the console; errors go to standard error.
+    /// Writes each log entry as one timestamped line on the console; errors go to standard error.
     /// </summary>
     public static class LogWriter
     {
