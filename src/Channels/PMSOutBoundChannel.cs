@@ -25,7 +25,6 @@ namespace brideVo.Channels
         protected brideVoQueue outputQueue;
         private string channelName = string.Empty;
         private brideVoOutBoundMessageQEnqueueEventHandler OutBoundChannelMsgQHandler;
-        private int pendingEvents = 0;
         #endregion
 
         #region IChannel Members
@@ -87,10 +86,9 @@ namespace brideVo.Channels
 
         private void ProcessOutBoundMessages(brideVoOutBoundMessageEventArgs e)
         {
-            // The handler stays attached until StopChannel. Only the first of overlapping calls
-            // drains, so new enqueues do not re-enter; the loop runs until the queue is empty and
-            // no call came in meanwhile, so a message enqueued as it ends is still forwarded.
-            if (System.Threading.Interlocked.Increment(ref pendingEvents) > 1) return;
+            // The handler stays attached until StopChannel. The queue does not raise its event
+            // again while this runs, so new enqueues do not re-enter; the loop runs until the queue
+            // is empty, and the queue calls it once more for a message enqueued meanwhile.
             Boolean lRead = true;
             brideVoOutBoundMessage inputMessage;
             do
@@ -122,7 +120,7 @@ namespace brideVo.Channels
 
                 }
             }
-            while (lRead == true || System.Threading.Interlocked.Decrement(ref pendingEvents) > 0);
+            while (lRead == true);
         }
         /// <summary>
         /// Loads the channel's default template as UTF-8 text. A null result, empty text or an

@@ -27,7 +27,6 @@ namespace brideVo.Gateways
         private int channelId = 0;
         private System.Threading.Tasks.Task msgReaderTask = null;
         private System.Threading.CancellationTokenSource cancelTokenSrc = null;
-        private int pendingEvents = 0;
 
         private string PMSServicePath;
 
@@ -93,11 +92,10 @@ namespace brideVo.Gateways
 
         private void ProcessOutBoundMessages(brideVoOutBoundMessageEventArgs e)
         {
-            // The handler stays attached until StopGateway. Only the first of overlapping calls
-            // drains, so enqueues during the loop do not re-enter it; the drain runs once more for
-            // each of those calls, so a message enqueued as the loop ends is still sent.
-            if (System.Threading.Interlocked.Increment(ref pendingEvents) > 1) return;
-            do { ProcessMessages(); } while (System.Threading.Interlocked.Decrement(ref pendingEvents) > 0);
+            // The handler stays attached until StopGateway. The queue does not raise its event
+            // again while this runs, so enqueues during the loop do not re-enter it; the queue
+            // calls it once more for those, so a message enqueued as the loop ends is still sent.
+            ProcessMessages();
         }
 
         private void ProcessMessages()
